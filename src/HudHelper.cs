@@ -353,7 +353,7 @@ namespace LethalUI
             lastSlot = p != null ? p.currentItemSlot : -1;
             lastItems = p != null && p.ItemSlots != null ? (GrabbableObject[])p.ItemSlots.Clone() : Array.Empty<GrabbableObject>();
             lastHealth = p != null ? p.health : -1;
-            lastHeld = null;
+            lastHeld = p != null ? p.currentlyHeldObjectServer : null;
             lastCharge = -1f;
             haveTipTexts = false;
         }

@@ -134,13 +134,13 @@ namespace LethalUI.Tests
         [Fact]
         public void HudIsHandedBackWhenDisabledDeadOrWithoutPlayer()
         {
-            Run("wait 4", "menu Enabled false", "wait 0.02");
+            Run("item 0 battery", "wait 4", "menu Enabled false", "wait 0.02");
             Assert.Equal(1f, Alpha("Slot0", "UtilitySlot", "Self", "SelfRed", "SprintMeter", "Batteries", "Tip0"));
             // what changed meanwhile is no news: it all fades again
             Run("item 2", "player health 50", "wait 1", "menu Enabled true", "wait 0.02");
             Assert.Equal(0.96f, Alpha("Slot0"), 3);
             Run("wait 0.6");
-            Assert.Equal(0f, Alpha("Slot0", "Self"));
+            Assert.Equal(0f, Alpha("Slot0", "Self", "Batteries"));
             Run("player isPlayerDead true", "wait 0.02");
             Assert.Equal(1f, Alpha("Slot0", "Self"));
             Run("player isPlayerDead false", "wait 0.6");

@@ -50,7 +50,7 @@ namespace Game
                         }
                         break;
                     case "player":
-                        var field = typeof(PlayerControllerB).GetField(words[1]);
+                        var field = typeof(PlayerControllerB).GetField(words[1]) ?? throw new FormatException("no such player field");
                         field.SetValue(Player, Convert.ChangeType(words[2], field.FieldType, CultureInfo.InvariantCulture));
                         break;
                     case "item":
