@@ -57,7 +57,6 @@ namespace BepInEx.Bootstrap
     public class PluginInfo
     {
         public BepInPlugin Metadata { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
     }
 
     public static class Chainloader
@@ -81,8 +80,7 @@ namespace BepInEx.Bootstrap
                     PluginInfos[meta.GUID] = new PluginInfo { Metadata = meta };
                 }
             }
-            foreach (var pair in types)
-                PluginInfos[pair.Key].Instance = (BaseUnityPlugin)new GameObject(pair.Key).AddComponent(pair.Value);
+            foreach (var pair in types) new GameObject(pair.Key).AddComponent(pair.Value);
         }
     }
 }
