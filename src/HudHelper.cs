@@ -57,8 +57,7 @@ namespace LethalUI
             if (go == null) return;
             // A part inside a root already in this group is faded by that root's CanvasGroup.
             // Adding it again would fade it twice, because nested CanvasGroup alphas multiply.
-            var top = Objects.FirstOrDefault(o => o != null && go.transform.IsChildOf(o.transform));
-            if (top != null)
+            if (Objects.Any(o => o != null && go.transform.IsChildOf(o.transform)))
             {
                 // already part of a frame that got added on its own - fine
                 return;
